@@ -1,0 +1,4 @@
+namespace HashCalculator {
+    public partial class App : System.Windows.Application {
+    }
+}
