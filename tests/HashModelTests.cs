@@ -45,7 +45,6 @@ namespace HashCalculator.Tests {
                 Run(models[i], path);
                 Assert.Equal(expected[i], models[i].Result);
                 Assert.Equal(100, models[i].DonePercent);
-                Assert.False(models[i].IsBusy);
             }
         }
 
@@ -73,15 +72,14 @@ namespace HashCalculator.Tests {
             Run(cancelled, path, true);
             HashModel failed = new HashModel(new SHA1Managed(), "SHA1");
             Run(failed, path + ".missing");
-            foreach (HashModel model in new[] { cancelled, failed }) {
-                Assert.Null(model.Result);
-                Assert.False(model.IsBusy);
-            }
+            Assert.Null(cancelled.Result);
+            Assert.Null(failed.Result);
         }
 
         /// <summary>
         /// Starts the model, cancels it at once if asked, and waits until its worker has ended:
-        /// the worker's completed handler is the last to clear IsBusy.
+        /// the worker's completed handler is the last to clear IsBusy, so a run that does not end
+        /// with IsBusy false fails here.
         /// </summary>
         static void Run(HashModel model, string file, bool cancel = false) {
             using (CountdownEvent ended = new CountdownEvent(cancel ? 2 : 1)) {
