@@ -61,7 +61,7 @@ namespace HashCalculator {
             worker.RunWorkerAsync(filePath);
         }
         public void Cancel() {
-            IsBusy = false;
+            // IsBusy stays set until the worker has ended, so Compute cannot restart it before.
             worker.CancelAsync();
         }
         public void Clear() {

@@ -78,27 +78,34 @@ namespace HashCalculator.Tests {
 
         /// <summary>
         /// Starts the model, cancels it at once if asked, and waits until its worker has ended:
-        /// the worker's completed handler is the last to clear IsBusy, so a run that does not end
-        /// with IsBusy false fails here.
+        /// the worker's completed handler clears IsBusy, so a run that does not end with IsBusy
+        /// false fails here. A cancelled model stays busy until then, so Compute cannot start it
+        /// again while its worker still runs.
         /// </summary>
         static void Run(HashModel model, string file, bool cancel = false) {
-            using (CountdownEvent ended = new CountdownEvent(cancel ? 2 : 1)) {
-                PropertyChangedEventHandler handler = (s, e) => {
-                    if (e.PropertyName == "IsBusy" && !model.IsBusy) {
-                        ended.Signal();
-                    }
-                };
-                model.PropertyChanged += handler;
-                SynchronizationContext previous = SynchronizationContext.Current;
-                SynchronizationContext.SetSynchronizationContext(dispatcher);
-                model.Compute(file);
-                SynchronizationContext.SetSynchronizationContext(previous);
-                if (cancel) {
-                    model.Cancel();
+            ManualResetEventSlim ended = new ManualResetEventSlim();
+            PropertyChangedEventHandler handler = (s, e) => {
+                if (e.PropertyName == "IsBusy" && !model.IsBusy) {
+                    ended.Set();
                 }
-                Assert.True(ended.Wait(TimeSpan.FromSeconds(30)));
-                model.PropertyChanged -= handler;
+            };
+            model.PropertyChanged += handler;
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(dispatcher);
+            model.Compute(file);
+            SynchronizationContext.SetSynchronizationContext(previous);
+            bool busy = true;
+            if (cancel) {
+                // Holds the dispatcher, so the worker's completed handler waits behind it.
+                ManualResetEventSlim held = new ManualResetEventSlim();
+                dispatcher.Post(_ => held.Wait(), null);
+                model.Cancel();
+                busy = model.IsBusy;
+                held.Set();
             }
+            Assert.True(ended.Wait(TimeSpan.FromSeconds(30)));
+            model.PropertyChanged -= handler;
+            Assert.True(busy);
         }
 
         static readonly SerialContext dispatcher = new SerialContext();
