@@ -17,10 +17,9 @@ namespace HashCalculator {
             vm.BrowseExecuted += (s, ev) => {
                 OpenFileDialog fd = new OpenFileDialog();
                 fd.Filter = "All files (*.*)|*.*";
-                bool? result = fd.ShowDialog();
                 // ShowDialog returns false or null when the dialog is dismissed. Only an accepted
                 // selection changes the path.
-                if (result != null && result == true && fd.FileName.Length != 0) {
+                if (fd.ShowDialog() == true && fd.FileName.Length != 0) {
                     vm.FilePath = fd.FileName;
                 }
             };
